@@ -1,0 +1,27 @@
+using System.Web;
+
+/// <summary>
+/// 条码信息
+/// </summary>
+public class BarInfo_PD
+{
+    public string IsOk;
+    //条码
+    public string barcode;
+    //卡片编号
+    public string kpcode;
+    //资产编号
+    public string zccode;
+    //资产名称
+    public string zcname;
+    //状态
+    public string statuscode;
+    public string statusname;
+    //部门
+    public string depcode;
+    public string depname;
+    //存放地点
+    public string cfdd;
+    //备注
+    public string memo;
+}

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Security.Cryptography;
 using System.Data;
-using xx.SqlData;
 
 /// <summary>
 /// BizCommon 的摘要说明
@@ -153,7 +152,7 @@ END
         }
         string strsql = @"EXEC [APP_Bill_Test_Save] '{0}','{1}',{2},{3},'{4}'";
         strsql = string.Format(strsql, txs_Code, DateTime.Now.ToString("yyyy-MM-dd"), moneySQ, moneyJK, SqlText(memo));
-        string result = xx.SqlData.x.getstring(strsql);
+        string result = new WebService_Sql().getstring(strsql);
         if (result == "Y")
         {
             return txs_Code;
@@ -177,7 +176,7 @@ END
         {
             string strsql = @"EXEC [APP_Bill_Test_List] '{0}',{1},'{2}'";
             strsql = string.Format(strsql, SqlText(user), page, SqlText(filter));
-            return xx.SqlData.x.getds(strsql).Tables[0];
+            return new WebService_Sql().getds(strsql).Tables[0];
         }
         catch
         {
@@ -197,7 +196,7 @@ END
         {
             string strsql = @"EXEC [APP_Bill_Test_Del] '{0}','{1}'";
             strsql = string.Format(strsql, SqlText(user), SqlText(code));
-            return xx.SqlData.x.getstring(strsql);
+            return new WebService_Sql().getstring(strsql);
         }
         catch
         {

@@ -131,7 +131,18 @@ END
     }
     public static DataTable APP_BarCode_Info_1(string code, string barcode)
     {
-        return null;
+        try
+        {
+            string strsql = @"EXEC APP_BarCode_Info_1 '{0}','{1}'";
+            strsql = String.Format(strsql, SqlText(code), SqlText(barcode));
+            WebService_Sql WS_SQ = new WebService_Sql();
+            DataSet ds = WS_SQ.getds(strsql);
+            return ds.Tables[0];
+        }
+        catch
+        {
+            throw new Exception("获取应条码信息失败,请通知技术人员!");
+        }
     }
     #endregion
 

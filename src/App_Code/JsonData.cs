@@ -864,7 +864,29 @@ END
     /// <returns></returns>
     private static object APP_Bill_Open_FH(System.Web.HttpRequest req)
     {
-        return null;
+        string billno = GetRequest(req, "billno");
+
+        string sql = @"
+SELECT c_FHCode FROM T_APP_FH_Main WITH(NOLOCK) WHERE c_Code = '{0}'
+SELECT A.ID
+		    ,A.c_BarCode
+		    ,C.c_GoodsName
+FROM T_APP_FH_Detail AS A WITH(NOLOCK)
+INNER JOIN [BQDY].ZENLEREN_BQDY.dbo.T_BarCode_Goods_Detail AS B WITH(NOLOCK) ON A.c_BarCode = B.c_BarCode_Goods
+INNER JOIN [BQDY].ZENLEREN_BQDY.dbo.T_BarCode_Goods_Main AS C WITH(NOLOCK) ON B.c_PCode = C.c_Code
+WHERE A.c_PCode = '{0}'
+UNION ALL
+SELECT A.ID
+		    ,A.c_BarCode
+		    ,'包装' AS c_GoodsName
+FROM T_APP_FH_Detail AS A WITH(NOLOCK)
+INNER JOIN [BQDY].ZENLEREN_BQDY.dbo.T_Package_Main AS B WITH(NOLOCK) ON (A.c_BarCode = B.c_BarCode_Package AND B.BillStatus <> '作废')
+WHERE A.c_PCode = '{0}' 
+";
+        sql = String.Format(sql, billno);
+        WebService_Sql ws = new WebService_Sql();
+        DataSet ds = ws.getds(sql);
+        return returnJason_Bill(ds);
     }
     #endregion
 
@@ -1032,7 +1054,10 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
     /// <returns></returns>
     private static object APP_BarCode_Info_1(System.Web.HttpRequest req)
     {
-        return null;
+        string code = GetRequest(req, "code");
+        string barcode = GetRequest(req, "barcode");
+        DataTable dt = BizCommon.APP_BarCode_Info_1(code, barcode);
+        return returnJason(dt);
     }
     #endregion
 
@@ -1045,7 +1070,74 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
     /// <returns></returns>
     private static object APP_FYD_Save(System.Web.HttpRequest req)
     {
-        return null;
+        string code = GetRequest(req, "code"); // 单据号
+        string id = GetRequest(req, "id"); //表头ID
+        string user = GetRequest(req, "user");
+        string FYD = GetRequest(req, "fyd");
+        string info = GetRequest(req, "info");
+
+
+        #region 单据保存
+        string[] billinfo = info.Split('*');
+
+        WebService_Sql ws;
+
+        //创建新的dataset
+        DataSet ds = new DataSet();
+
+        //表头
+        DataTable dt = new DataTable();
+        //添加列
+        dt.Columns.Add("ID", typeof(int));
+        dt.Columns.Add("c_Code", typeof(string));
+        dt.Columns.Add("c_CreateMan", typeof(string));
+        dt.Columns.Add("c_FYDCode", typeof(string));
+        //添加行
+
+        DataRow dr = dt.NewRow();
+        dr["ID"] = id;
+        dr["c_Code"] = code;
+        dr["c_CreateMan"] = user;
+        dr["c_FYDCode"] = FYD;
+
+        dt.Rows.Add(dr);
+
+
+
+        //表身
+        ds.Tables.Add(dt);
+        DataTable newdt = new DataTable();
+        newdt.Columns.Add("ID", typeof(int));
+        newdt.Columns.Add("c_PCode", typeof(string));
+        newdt.Columns.Add("c_BarCode", typeof(string));
+
+        foreach (string ss in billinfo)
+        {
+            if (ss.Replace("*", "").Length != 0)
+            {
+                DataRow newdr = newdt.NewRow();
+
+                newdr["ID"] = ss.Replace("*", "").Split(',')[0].ToString();
+                newdr["c_PCode"] = code; // 单据号
+                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1].ToString();
+
+
+
+                newdt.Rows.Add(newdr);
+            }
+        }
+
+        ds.Tables.Add(newdt);
+
+        ds.Tables[0].TableName = "T_APP_FYD_Main";
+        ds.Tables[1].TableName = "T_APP_FYD_Detail";
+
+        #endregion
+        string res = "";
+        ws = new WebService_Sql();
+        bool ret = ws.DataSave(ds, ref res);
+        if (ret) { res = "Y"; }
+        return GetDataList(res);
     }
 
     /// <summary>
@@ -1055,7 +1147,20 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
     /// <returns></returns>
     private static object APP_FYD_Incept(System.Web.HttpRequest req)
     {
-        return null;
+        string code = GetRequest(req, "code"); // 单据号
+        string user = GetRequest(req, "user"); // 用户ID
+
+        string sql = "EXEC APP_FYD_Incept '{0}','{1}'";
+        sql = String.Format(sql, code, user);
+        WebService_Sql ws = new WebService_Sql();
+        string res = ws.getstring(sql);
+
+        if (res != "Y")
+        {
+            throw new Exception(res);
+        }
+
+        return GetDataList(res);
     }
 
     /// <summary>

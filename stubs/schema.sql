@@ -121,7 +121,7 @@ FROM T_APP_DB_Detail AS A
 INNER JOIN T_BarCode_Goods_Detail AS B ON A.c_BarCode = B.c_BarCode_Goods
 INNER JOIN T_BarCode_Goods_Main AS C ON B.c_PCode = C.c_Code
 
--- 示例数据：admin 密码 123；guest 无密码（任何密码都可登录）；zhangsan 密码 123，已停用
+-- 示例数据：admin 密码 123；guest 无密码（以空密码登录）；zhangsan 密码 123，已停用
 INSERT INTO B_SysUser (c_Code, c_Name, c_Pwd, c_Status, c_DepCode, c_DepName) VALUES
 ('admin', '管理员', '5fa285e1bebea6623e33afc4a1fbd5', '正常', '01', '办公室'),
 ('guest', '仓库临时工', NULL, '正常', '03', '仓储部'),

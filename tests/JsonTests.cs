@@ -170,13 +170,14 @@ public class JsonTests
     #region 规则与错误
 
     [Fact]
-    public void Login_RefusesInOrder_AndNullPasswordPasses()
+    public void Login_RefusesInOrder_AndNullPasswordIsEmpty()
     {
         Assert.Equal("用户名不存在!", Error("cmd=APP_UserLogin&UserName=nobody&PassWord=123"));
         Assert.Equal("用户名与密码不匹配!", Error("cmd=APP_UserLogin&UserName=admin&PassWord=321"));
         Assert.Equal("用户名与密码不匹配!", Error("cmd=APP_UserLogin&UserName=zhangsan&PassWord=321"));
         Assert.Equal("此用户已停用!", Error("cmd=APP_UserLogin&UserName=zhangsan&PassWord=123"));
-        Assert.Equal("guest", Rows("cmd=APP_UserLogin&UserName=guest&PassWord=anything").Single()["code"]);
+        Assert.Equal("用户名与密码不匹配!", Error("cmd=APP_UserLogin&UserName=guest&PassWord=anything"));
+        Assert.Equal("guest", Rows("cmd=APP_UserLogin&UserName=guest&PassWord=").Single()["code"]);
     }
 
     [Fact]

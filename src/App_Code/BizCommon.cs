@@ -43,7 +43,7 @@ IF NOT EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}')
 BEGIN
     SELECT '用户名不存在!'
 END
-ELSE IF NOT EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR c_Pwd IS NULL ))
+ELSE IF NOT EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND ISNULL(c_Pwd, '{2}') = '{1}')
 BEGIN
     SELECT '用户名与密码不匹配!'
 END
@@ -51,10 +51,10 @@ ELSE IF EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND c_Status <> '正
 BEGIN
     SELECT '此用户已停用!'
 END
-ELSE IF EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR c_Pwd IS NULL ))
+ELSE IF EXISTS(SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND ISNULL(c_Pwd, '{2}') = '{1}')
 BEGIN
     SELECT 'Y'
-    SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND (c_Pwd = '{1}' OR c_Pwd IS NULL )
+    SELECT * FROM B_SysUser WHERE c_Code = '{0}' AND ISNULL(c_Pwd, '{2}') = '{1}'
     SELECT * FROM B_SysRight
 END
 ELSE 
@@ -62,7 +62,7 @@ BEGIN
     SELECT '错误!'
 END
 ";
-        strsql = String.Format(strsql, SqlText(user), BizCommon.GetMD5(pwd));
+        strsql = String.Format(strsql, SqlText(user), BizCommon.GetMD5(pwd), BizCommon.GetMD5(""));
         WebService_Sql WS_SQ = new WebService_Sql();
         DataSet ds = WS_SQ.getds(strsql);
         if (ds == null || ds.Tables.Count == 0)

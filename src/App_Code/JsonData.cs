@@ -167,7 +167,7 @@ public class JsonData
     /// </summary>
     /// <param name="dt"></param>
     /// <returns></returns>
-    private static List<BarInfo> returnJason(DataTable dt)
+    private static List<BarInfo> returnJson(DataTable dt)
     {
         List<BarInfo> List = new List<BarInfo>();
         BarInfo BarInfo;
@@ -187,7 +187,7 @@ public class JsonData
     /// </summary>
     /// <param name="dt"></param>
     /// <returns></returns>
-    private static List<ListInfo> returnJason_List(DataTable dt)
+    private static List<ListInfo> returnJson_List(DataTable dt)
     {
         List<ListInfo> List = new List<ListInfo>();
         ListInfo ListInfo;
@@ -208,7 +208,7 @@ public class JsonData
     /// </summary>
     /// <param name="dt"></param>
     /// <returns></returns>
-    private static List<ListInfo_DB> returnJason_List_DB(DataTable dt)
+    private static List<ListInfo_DB> returnJson_List_DB(DataTable dt)
     {
         List<ListInfo_DB> List = new List<ListInfo_DB>();
         ListInfo_DB ListInfo;
@@ -230,7 +230,7 @@ public class JsonData
     /// </summary>
     /// <param name="dt"></param>
     /// <returns></returns>
-    private static List<ListInfo_FH> returnJason_List_FH(DataTable dt)
+    private static List<ListInfo_FH> returnJson_List_FH(DataTable dt)
     {
         List<ListInfo_FH> List = new List<ListInfo_FH>();
         ListInfo_FH ListInfo;
@@ -252,7 +252,7 @@ public class JsonData
     /// </summary>
     /// <param name="dt"></param>
     /// <returns></returns>
-    private static List<ListInfo_PD> returnJason_List_PD(DataTable dt)
+    private static List<ListInfo_PD> returnJson_List_PD(DataTable dt)
     {
         List<ListInfo_PD> List = new List<ListInfo_PD>();
         ListInfo_PD ListInfo;
@@ -273,7 +273,7 @@ public class JsonData
     /// </summary>
     /// <param name="ds"></param>
     /// <returns></returns>
-    private static List<BillInfo_D> returnJason_Bill(DataSet ds)
+    private static List<BillInfo_D> returnJson_Bill(DataSet ds)
     {
         List<BillInfo_D> List = new List<BillInfo_D>();
         BillInfo_D ListInfo;
@@ -324,7 +324,7 @@ public class JsonData
     /// </summary>
     /// <param name="ds"></param>
     /// <returns></returns>
-    private static List<BillInfo_D> returnJason_BillDB(DataSet ds)
+    private static List<BillInfo_D> returnJson_BillDB(DataSet ds)
     {
         List<BillInfo_D> List = new List<BillInfo_D>();
         BillInfo_D ListInfo;
@@ -613,7 +613,7 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
         WebService_Sql ws = new WebService_Sql();
         DataTable dt = ws.getds(sql).Tables[0];
 
-        return returnJason_List_PD(dt);
+        return returnJson_List_PD(dt);
     }
 
     /// <summary>
@@ -851,7 +851,7 @@ END
         sql = String.Format(sql, billno);
         WebService_Sql ws = new WebService_Sql();
         DataSet ds = ws.getds(sql);
-        return returnJason_Bill(ds);
+        return returnJson_Bill(ds);
     }
 
 
@@ -886,7 +886,7 @@ WHERE A.c_PCode = '{0}'
         sql = String.Format(sql, billno);
         WebService_Sql ws = new WebService_Sql();
         DataSet ds = ws.getds(sql);
-        return returnJason_Bill(ds);
+        return returnJson_Bill(ds);
     }
     #endregion
 
@@ -903,7 +903,7 @@ WHERE A.c_PCode = '{0}'
         string code = GetRequest(req, "code");
         string barcode = GetRequest(req, "barcode");
         DataTable dt = BizCommon.APP_BarCode_Info(code, barcode);
-        return returnJason(dt);
+        return returnJson(dt);
     }
     #endregion
 
@@ -1041,7 +1041,7 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
         WebService_Sql ws = new WebService_Sql();
         DataTable dt = ws.getds(sql).Tables[0];
 
-        return returnJason_List(dt);
+        return returnJson_List(dt);
     }
     #endregion
 
@@ -1057,7 +1057,7 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
         string code = GetRequest(req, "code");
         string barcode = GetRequest(req, "barcode");
         DataTable dt = BizCommon.APP_BarCode_Info_1(code, barcode);
-        return returnJason(dt);
+        return returnJson(dt);
     }
     #endregion
 
@@ -1195,7 +1195,7 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
         WebService_Sql ws = new WebService_Sql();
         DataTable dt = ws.getds(sql).Tables[0];
 
-        return returnJason_List(dt);
+        return returnJson_List(dt);
     }
     #endregion
 
@@ -1217,7 +1217,7 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
         WebService_Sql ws = new WebService_Sql();
         DataSet ds = ws.getds(sql);
 
-        return returnJason(ds.Tables[0]);
+        return returnJson(ds.Tables[0]);
     }
 
     /// <summary>
@@ -1352,7 +1352,7 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
         WebService_Sql ws = new WebService_Sql();
         DataTable dt = ws.getds(sql).Tables[0];
 
-        return returnJason_List_DB(dt);
+        return returnJson_List_DB(dt);
     }
     #endregion
 
@@ -1486,7 +1486,7 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
         WebService_Sql ws = new WebService_Sql();
         DataTable dt = ws.getds(sql).Tables[0];
 
-        return returnJason_List_FH(dt);
+        return returnJson_List_FH(dt);
     }
 
     #endregion

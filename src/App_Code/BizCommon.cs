@@ -157,7 +157,7 @@ END
     {
         string txs_Code = "";
 
-        if (txs_Code.ToString().Trim() == string.Empty)
+        if (txs_Code.Trim() == string.Empty)
         {
             throw new Exception("单据号获取失败，请重试!");
         }

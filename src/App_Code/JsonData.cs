@@ -963,9 +963,9 @@ WHERE A.c_PCode = '{0}'
             {
                 DataRow newdr = newdt.NewRow();
 
-                newdr["ID"] = ss.Replace("*", "").Split(',')[0].ToString();
+                newdr["ID"] = ss.Replace("*", "").Split(',')[0];
                 newdr["c_PCode"] = code; // 单据号
-                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1].ToString();
+                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1];
 
 
 
@@ -1117,9 +1117,9 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
             {
                 DataRow newdr = newdt.NewRow();
 
-                newdr["ID"] = ss.Replace("*", "").Split(',')[0].ToString();
+                newdr["ID"] = ss.Replace("*", "").Split(',')[0];
                 newdr["c_PCode"] = code; // 单据号
-                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1].ToString();
+                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1];
 
 
 
@@ -1274,9 +1274,9 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
             {
                 DataRow newdr = newdt.NewRow();
 
-                newdr["ID"] = ss.Replace("*", "").Split(',')[0].ToString();
+                newdr["ID"] = ss.Replace("*", "").Split(',')[0];
                 newdr["c_PCode"] = code; // 单据号
-                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1].ToString();
+                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1];
 
 
 
@@ -1410,9 +1410,9 @@ WHERE RowNo>({1}-1)*4 AND RowNo <= {1} * 4
             {
                 DataRow newdr = newdt.NewRow();
 
-                newdr["ID"] = ss.Replace("*", "").Split(',')[0].ToString();
+                newdr["ID"] = ss.Replace("*", "").Split(',')[0];
                 newdr["c_PCode"] = code; // 单据号
-                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1].ToString();
+                newdr["c_BarCode"] = ss.Replace("*", "").Split(',')[1];
 
                 newdt.Rows.Add(newdr);
             }

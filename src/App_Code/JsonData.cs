@@ -276,45 +276,45 @@ public class JsonData
     private static List<BillInfo_D> returnJson_Bill(DataSet ds)
     {
         List<BillInfo_D> List = new List<BillInfo_D>();
-        BillInfo_D ListInfo;
+        BillInfo_D BillInfo;
         foreach (DataRow row in ds.Tables[1].Rows)
         {
-            ListInfo = new BillInfo_D();
+            BillInfo = new BillInfo_D();
 
             if (ds.Tables[0].Columns.Contains("c_JHDCode"))
             {
-                ListInfo.code = ds.Tables[0].Rows[0]["c_JHDCode"].ToString();
+                BillInfo.code = ds.Tables[0].Rows[0]["c_JHDCode"].ToString();
             }
             if (ds.Tables[0].Columns.Contains("c_FHCode"))
             {
-                ListInfo.code = ds.Tables[0].Rows[0]["c_FHCode"].ToString();
+                BillInfo.code = ds.Tables[0].Rows[0]["c_FHCode"].ToString();
             }
             if (ds.Tables[0].Columns.Contains("c_DBCode"))
             {
-                ListInfo.code = ds.Tables[0].Rows[0]["c_DBCode"].ToString();
+                BillInfo.code = ds.Tables[0].Rows[0]["c_DBCode"].ToString();
             }
             if (ds.Tables[0].Columns.Contains("c_JXS"))
             {
-                ListInfo.code = ds.Tables[0].Rows[0]["c_JXS"].ToString();
+                BillInfo.code = ds.Tables[0].Rows[0]["c_JXS"].ToString();
             }
             if (ds.Tables[1].Columns.Contains("ID"))
             {
-                ListInfo.id = row["ID"].ToString();
+                BillInfo.id = row["ID"].ToString();
             }
             if (ds.Tables[1].Columns.Contains("c_BarCode"))
             {
-                ListInfo.barcode = row["c_BarCode"].ToString();
+                BillInfo.barcode = row["c_BarCode"].ToString();
             }
-            ListInfo.goodsname = row["c_GoodsName"].ToString();
+            BillInfo.goodsname = row["c_GoodsName"].ToString();
             if (ds.Tables[1].Columns.Contains("Qty1"))
             {
-                ListInfo.qty1 = row["Qty1"].ToString();
+                BillInfo.qty1 = row["Qty1"].ToString();
             }
             if (ds.Tables[1].Columns.Contains("Qty2"))
             {
-                ListInfo.qty2 = row["Qty2"].ToString();
+                BillInfo.qty2 = row["Qty2"].ToString();
             }
-            List.Add(ListInfo);
+            List.Add(BillInfo);
         }
         return List;
     }
@@ -327,16 +327,16 @@ public class JsonData
     private static List<BillInfo_D> returnJson_BillDB(DataSet ds)
     {
         List<BillInfo_D> List = new List<BillInfo_D>();
-        BillInfo_D ListInfo;
+        BillInfo_D BillInfo;
         foreach (DataRow row in ds.Tables[1].Rows)
         {
-            ListInfo = new BillInfo_D();
-            ListInfo.code = ds.Tables[0].Rows[0]["c_DBCode"].ToString();
-            ListInfo.id = "0";
-            ListInfo.goodsname = row["c_GoodsName"].ToString();
-            ListInfo.qty1 = row["qty1"].ToString();
-            ListInfo.qty2 = row["qty2"].ToString();
-            List.Add(ListInfo);
+            BillInfo = new BillInfo_D();
+            BillInfo.code = ds.Tables[0].Rows[0]["c_DBCode"].ToString();
+            BillInfo.id = "0";
+            BillInfo.goodsname = row["c_GoodsName"].ToString();
+            BillInfo.qty1 = row["qty1"].ToString();
+            BillInfo.qty2 = row["qty2"].ToString();
+            List.Add(BillInfo);
         }
         return List;
     }
@@ -429,15 +429,15 @@ public class JsonData
         WebService_Sql ws = new WebService_Sql();
         DataSet ds = ws.getds(sql);
         List<BaseInfo_Dep> List = new List<BaseInfo_Dep>();
-        BaseInfo_Dep BarInfo;
+        BaseInfo_Dep DepInfo;
         foreach (DataRow row in ds.Tables[0].Rows)
         {
-            BarInfo = new BaseInfo_Dep();
-            BarInfo.IsOk = row["IsOk"].ToString();
-            BarInfo.depcode = row["depcode"].ToString();
-            BarInfo.depname = row["depname"].ToString();
+            DepInfo = new BaseInfo_Dep();
+            DepInfo.IsOk = row["IsOk"].ToString();
+            DepInfo.depcode = row["depcode"].ToString();
+            DepInfo.depname = row["depname"].ToString();
 
-            List.Add(BarInfo);
+            List.Add(DepInfo);
         }
 
         return List;
@@ -457,15 +457,15 @@ public class JsonData
         WebService_Sql ws = new WebService_Sql();
         DataSet ds = ws.getds(sql);
         List<BaseInfo_Status> List = new List<BaseInfo_Status>();
-        BaseInfo_Status BarInfo;
+        BaseInfo_Status StatusInfo;
         foreach (DataRow row in ds.Tables[0].Rows)
         {
-            BarInfo = new BaseInfo_Status();
-            BarInfo.IsOk = row["IsOk"].ToString();
-            BarInfo.statuscode = row["statuscode"].ToString();
-            BarInfo.statusname = row["statusname"].ToString();
+            StatusInfo = new BaseInfo_Status();
+            StatusInfo.IsOk = row["IsOk"].ToString();
+            StatusInfo.statuscode = row["statuscode"].ToString();
+            StatusInfo.statusname = row["statusname"].ToString();
 
-            List.Add(BarInfo);
+            List.Add(StatusInfo);
         }
 
         return List;
@@ -641,24 +641,24 @@ WHERE A.c_PCode = '{0}'
         WebService_Sql ws = new WebService_Sql();
         DataSet ds = ws.getds(sql);
         List<BillInfo_PD> List = new List<BillInfo_PD>();
-        BillInfo_PD BarInfo;
+        BillInfo_PD BillInfo;
         foreach (DataRow row in ds.Tables[1].Rows)
         {
-            BarInfo = new BillInfo_PD();
-            BarInfo.code = ds.Tables[0].Rows[0]["c_Code"].ToString();
-            BarInfo.id = row["ID"].ToString();
-            BarInfo.barcode = row["c_barcode"].ToString();
-            BarInfo.zccode = row["c_zccode"].ToString();
-            BarInfo.zcname = row["c_zcname"].ToString();
-            BarInfo.kpcode = row["c_kpcode"].ToString();
-            BarInfo.depcode = row["c_depcode"].ToString();
-            BarInfo.depname = row["c_depname"].ToString();
-            BarInfo.statuscode = row["c_statuscode"].ToString();
-            BarInfo.statusname = row["c_statusname"].ToString();
-            BarInfo.cfdd = row["c_cfdd"].ToString();
-            BarInfo.memo = row["c_memo"].ToString();
+            BillInfo = new BillInfo_PD();
+            BillInfo.code = ds.Tables[0].Rows[0]["c_Code"].ToString();
+            BillInfo.id = row["ID"].ToString();
+            BillInfo.barcode = row["c_barcode"].ToString();
+            BillInfo.zccode = row["c_zccode"].ToString();
+            BillInfo.zcname = row["c_zcname"].ToString();
+            BillInfo.kpcode = row["c_kpcode"].ToString();
+            BillInfo.depcode = row["c_depcode"].ToString();
+            BillInfo.depname = row["c_depname"].ToString();
+            BillInfo.statuscode = row["c_statuscode"].ToString();
+            BillInfo.statusname = row["c_statusname"].ToString();
+            BillInfo.cfdd = row["c_cfdd"].ToString();
+            BillInfo.memo = row["c_memo"].ToString();
 
-            List.Add(BarInfo);
+            List.Add(BillInfo);
         }
 
         return List;
